@@ -1,0 +1,97 @@
+using System.Collections.Generic;
+using System.Linq;
+using Xunit;
+
+public class SocialTests
+{
+  [Fact]
+  public void TheFirstLaunchSignsInSavesTheNewProfileAndLogsTheMissingOnlineCopy()
+  {
+    GameScene scene = Play.Launch();
+    string log = Play.Log(() => Play.Frames(1));
+    PlayerProfile profile = scene.Save.LastUsedProfile;
+    Assert.NotNull(profile.m_SessionClient);
+    Assert.Contains(profile.m_CashedSession, Play.ReadSave());
+    Assert.Contains("Failed to sync online user data", log);
+  }
+
+  [Fact]
+  public void ANewerOnlineProfileReplacesTheLocalOne()
+  {
+    GameScene scene = Play.Launch();
+    Play.Frames(1);
+    PlayerProfile local = scene.Save.LastUsedProfile;
+    local.m_GamesPlayed = 5;
+    scene.Social.UploadPlayerData();
+    local.m_GamesPlayed = 0;
+
+    scene = Play.Relaunch();
+    string log = Play.Log(() => Play.Frames(1));
+    Assert.Equal(5, scene.Save.LastUsedProfile.m_GamesPlayed);
+    Assert.Contains("Welcome back " + local.m_PlayerName, log);
+    Assert.Contains("Data sync complete, online user saved", log);
+    Assert.Contains("\"m_GamesPlayed\":5", Play.ReadSave());
+  }
+
+  [Fact]
+  public void AnOlderOnlineProfileIsReplacedByTheLocalOne()
+  {
+    GameScene scene = Play.Launch();
+    Play.Frames(1);
+    scene.Social.UploadPlayerData();
+    scene.Save.LastUsedProfile.m_GamesPlayed = 2;
+
+    scene = Play.Relaunch();
+    Play.Frames(1);
+    PlayerProfile profile = scene.Save.LastUsedProfile;
+    Assert.Equal(2, profile.m_GamesPlayed);
+    string online = null;
+    profile.m_SessionClient.StorageGet("UserData", data => online = data["_json"], (status, error) => { });
+    Assert.Equal(2, StringCipher.Decrypt(online, "YOUR_PROFILE_CIPHER_KEY").DeserializeJson<PlayerProfile>().m_GamesPlayed);
+  }
+
+  [Fact]
+  public void AScoreWaitsForTheSyncALowerOneIsIgnoredAndTheLeaderboardLoads()
+  {
+    GameScene scene = Play.Launch();
+    Play.Frames(1);
+    scene.Social.UploadPlayerData();
+    scene = Play.Relaunch();
+    PlayerProfile profile = scene.Save.LastUsedProfile;
+    scene.Social.PostScore(10);
+    Assert.Equal((10, false), (profile.m_BestScore, profile.m_BestScoreSucessfullyUploaded));
+
+    Play.Frames(1);
+    scene.Social.PostScore(5);
+    Assert.Equal((10, true), (profile.m_BestScore, profile.m_BestScoreSucessfullyUploaded));
+    var loaded = new List<bool>();
+    scene.Social.OnLeaderboardLoaded += loaded.Add;
+    scene.Social.GetLeaderboard();
+    Assert.Equal(10, scene.Social.LastLoadedLeaderboard.Rank.Score);
+    GameUp.Client.ApiKey = null;
+    scene.Social.GetLeaderboard();
+    Assert.Equal(new[] { true, false }, loaded);
+  }
+
+  [Fact]
+  public void AnAchievementUnlocksOnceAndARefusedUnlockIsRetriedAfterTheSync()
+  {
+    GameScene scene = Play.Launch();
+    Play.Frames(1);
+    scene.Social.UploadPlayerData();
+    List<AchievementHandlers.Achievement> achievements = scene.Social.m_AchievementTable.m_Achievements;
+    string log = Play.Log(() => { achievements[0].UnlockAchievement(); achievements[0].UnlockAchievement(); });
+    Assert.Contains("Achievement unlocked: FirstRide", log);
+    Assert.Contains("Achievement already unlocked: FirstRide", log);
+    GameUp.Client.ApiKey = null;
+    achievements[1].UnlockAchievement();
+    Assert.Equal(new[] { "LongRide" }, scene.Save.LastUsedProfile.m_AchievementsFailedToUpdate);
+
+    scene = Play.Relaunch();
+    Play.Frames(1);
+    Assert.Empty(scene.Save.LastUsedProfile.m_AchievementsFailedToUpdate);
+    GameUp.AchievementList list = null;
+    scene.Social.FetchAchievements(fetched => list = fetched);
+    Assert.Equal(new[] { "first-ride", "long-ride" }, list.Select(a => a.Id).Order());
+  }
+}
