@@ -84,7 +84,7 @@ public class RoundTests
     Play.Frames(1, space: true);
     Assert.True(cart.Rbody.velocity.y < rising);
     cart.SetVacuum(true);
-    Assert.True(cart.GetComponentsInChildren<Transform>()[3].gameObject.activeSelf);
+    Assert.True(Play.Field<GameObject>(cart, "m_Vacuum").activeSelf);
   }
 
   [Fact]

@@ -42,11 +42,13 @@ public class SaveMusicPauseTests
     Play.Frames(2);
     Assert.Equal("MenuTheme", music.clip.name);
     Assert.True(music.isPlaying && music.loop);
+    scene.Music.PlayClip(ManMusic.ClipType.GameTheme);
 
     scene.Music.PlayOneShot(ManMusic.ClipType.GemPickup);
     scene.Music.PlayOneShot(ManMusic.ClipType.GemPickup);
     Assert.Equal(3, scene.Music.GetComponents<AudioSource>().Length);
     Play.Frames(65);
+    Assert.Equal("GameTheme", music.clip.name);
     scene.Music.PlayOneShot(ManMusic.ClipType.PlayerDead);
     Assert.Equal(3, scene.Music.GetComponents<AudioSource>().Length);
   }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using UnityEngine;
 using Xunit;
 
 public class SocialTests
@@ -20,17 +21,17 @@ public class SocialTests
   {
     GameScene scene = Play.Launch();
     Play.Frames(1);
+    Engine.Quit();
     PlayerProfile local = scene.Save.LastUsedProfile;
-    local.m_GamesPlayed = 5;
+    local.m_BoostAmount = 2;
     scene.Social.UploadPlayerData();
-    local.m_GamesPlayed = 0;
 
-    scene = Play.Relaunch();
+    scene = Play.Launch(Application.persistentDataPath);
     string log = Play.Log(() => Play.Frames(1));
-    Assert.Equal(5, scene.Save.LastUsedProfile.m_GamesPlayed);
-    Assert.Contains("Welcome back " + local.m_PlayerName, log);
+    Assert.Equal(2, scene.Save.LastUsedProfile.m_BoostAmount);
+    Assert.Equal("Welcome back " + local.m_PlayerName, scene.Game.GetComponentsInChildren<UnityEngine.UI.Text>()[0].text);
     Assert.Contains("Data sync complete, online user saved", log);
-    Assert.Contains("\"m_GamesPlayed\":5", Play.ReadSave());
+    Assert.Contains("\"m_BoostAmount\":2", Play.ReadSave());
   }
 
   [Fact]

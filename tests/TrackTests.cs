@@ -25,11 +25,15 @@ public class TrackTests
     Assert.True(platforms.Last().transform.position.x > 330f);
     Assert.True(tiles.Last().GetNextTilePos().x > 380f);
     Assert.Equal(5, tiles.Count);
-    Assert.True(platforms.Count <= 25 && scene.Platforms.Sum(p => ObjectPoolExtensions.Count(p)) > 0);
+    IPickup gem = Play.Field<List<IPickup>>(scene.Track, "m_AvailablePickups")[0];
+    Assert.True(platforms.Count <= 25 && scene.Platforms.Sum(p => ObjectPoolExtensions.Count(p)) > 0 && ObjectPoolExtensions.Count(gem) > 0
+      && ObjectPoolExtensions.Count(scene.Obstacle) > 0);
     for (int i = 1; i < platforms.Count; i++)
       Assert.True(platforms[i].PositionWithOffset().x >= platforms[i - 1].PositionWithOffset().x + platforms[i - 1].Width);
 
     var first = platforms.Select(p => (p.name, p.transform.position)).ToList();
+    scene.Game.CurrentCart.KilledCollide();
+    Assert.True(Drive(scene, 0).Last().transform.position.x < 40f);
     scene.Game.CurrentCart.KilledCollide();
     Assert.Equal(first, Drive(scene, 300).Select(p => (p.name, p.transform.position)));
   }
@@ -44,7 +48,7 @@ public class TrackTests
     List<string> names = Drive(scene, 150).Select(p => p.name).ToList();
 
     Assert.Equal(new[] { 0, 8, 8, 8, 0, 0, 0 }.Select(i => "Platform " + i), names.Take(7));
-    Assert.True(names.Count > 10);
+    Assert.True(names.Count > 10 && names.Skip(7).Distinct().Count() > 2);
     for (int i = 7; i < names.Count; i++)
     {
       Assert.NotEqual(names[i - 1], names[i]);
@@ -78,7 +82,7 @@ public class TrackTests
     Play.Frames(6);
     Assert.False(spark.gameObject.activeSelf);
     Assert.Equal(1, ObjectPoolExtensions.Count(scene.Sparks));
-    Assert.Same(spark, scene.Sparks.Spawn(Vector3.up));
+    Assert.Same(spark, scene.Sparks.Spawn(Vector3.zero));
     Assert.Equal(0, ObjectPoolExtensions.Count(scene.Sparks));
 
     Transform unpooled = new GameObject().transform;
