@@ -49,12 +49,8 @@ public class ManSave : Manager<ManSave> {
         FileStream fs = File.Create(savePath);
         GZipStream gs = new GZipStream(fs, CompressionMode.Compress);
 
-        byte[] data = new byte[saveData.Length];
-        int index = 0;
-
-        foreach (char c in saveData.ToCharArray()) {
-            data[index++] = (byte)c;
-        }
+        // UTF-8, the encoding that Load's StreamReader reads.
+        byte[] data = System.Text.Encoding.UTF8.GetBytes(saveData);
 
         gs.Write(data, 0, data.Length);
         gs.Close();
@@ -67,31 +63,39 @@ public class ManSave : Manager<ManSave> {
 
         if ( File.Exists(loadPath) ) {
 
-            FileStream fs = File.Open(loadPath, FileMode.Open);
-            GZipStream gs = new GZipStream(fs, CompressionMode.Decompress);
-            StreamReader sr = new StreamReader(gs);
-            string cont = sr.ReadToEnd();
+            // A corrupt or truncated file counts as not loaded, so Awake writes defaults over it.
+            try {
 
-			if( m_EncryptSaveData ) {
+                using FileStream fs = File.Open(loadPath, FileMode.Open);
+                using GZipStream gs = new GZipStream(fs, CompressionMode.Decompress);
+                using StreamReader sr = new StreamReader(gs);
+                string cont = sr.ReadToEnd();
+
+				if( m_EncryptSaveData ) {
 				
-				// If decryption throws, the text stays as read, so an unencrypted file still loads
-				// after encryption is turned on.
-				try {
+					// If decryption throws, the text stays as read, so an unencrypted file still loads
+					// after encryption is turned on.
+					try {
 
-					cont = StringCipher.Decrypt(cont, m_EncryptPassword);
+						cont = StringCipher.Decrypt(cont, m_EncryptPassword);
+					}
+					catch {
+
+						Debug.Log("file wasn't encrypted, loading normally");
+					}
 				}
-				catch {
 
-					Debug.Log("file wasn't encrypted, loading normally");
-				}
-			}
+				m_SaveData = cont.DeserializeJson<SaveData>();
 
-			m_SaveData = cont.DeserializeJson<SaveData>();
+                sr.Close();
+                gs.Close();
+                fs.Close();
+				return true;
+            }
+            catch {
 
-            sr.Close();
-            gs.Close();
-            fs.Close();
-			return true;
+                return false;
+            }
         }
 
 		return false;

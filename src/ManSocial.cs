@@ -58,8 +58,8 @@ public class ManSocial : Singleton.Manager<ManSocial>
 	}
 	/// <summary>
 	/// Runs as a coroutine so it can wait on the session ping across frames. Queued actions run
-	/// only when a non-empty "_json" value came back. A null result logs a warning and runs none of
-	/// them.
+	/// once the sync ends. With no online copy, or an empty one, the local profile is uploaded. A
+	/// null result also logs a warning.
 	/// </summary>
 	private IEnumerator OnProfileDataDownloaded(IDictionary<string, string> pData)
 	{
@@ -122,10 +122,19 @@ public class ManSocial : Singleton.Manager<ManSocial>
 				}
 				PostLoadUserAction();
 			}
+			else
+			{
+				UploadPlayerData();
+				PostLoadUserAction();
+			}
 		}
 		else
 		{
+			// Also the answer for a new account, which has no profile online yet: the local one is
+			// uploaded and the queued actions run.
 			Debug.LogWarning("Failed to sync online user data");
+			UploadPlayerData();
+			PostLoadUserAction();
 		}
 	}
 	private void TryUploadAchievements()
@@ -287,7 +296,7 @@ public class ManSocial : Singleton.Manager<ManSocial>
 		}
 		else
 		{
-			AddPostUserLoadAction(unlockAch);
+			AddPostUserLoadAction(() => UnlockAchievement(achievement, OnAchievementCallback, OnAchievementUnlocked, OnFailedToUnlockAchievement));
 		}
 	}
 

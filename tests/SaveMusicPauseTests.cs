@@ -1,21 +1,31 @@
+using System.IO;
 using UnityEngine;
 using Xunit;
 
 public class SaveMusicPauseTests
 {
   [Fact]
-  public void TheFirstLaunchWritesDefaultsAndTheMuteFlagSurvivesARestart()
+  public void DefaultsAreWrittenOnTheFirstLaunchAndOverACorruptSaveAndTheMuteFlagAndNameSurviveARestart()
   {
     GameScene scene = Play.Launch();
     Assert.Contains("\"m_SoundsEnabled\":true", Play.ReadSave());
     Play.Frames(1);
     scene.Music.EnableMusic(false);
     Assert.Equal(0f, AudioListener.volume);
+    scene.Save.LastUsedProfile.m_PlayerName = "Zoë";
 
     scene = Play.Relaunch();
     Play.Frames(1);
     Assert.False(scene.Save.m_SaveData.m_SoundsEnabled);
     Assert.Equal(0f, AudioListener.volume);
+    Assert.Equal("Zoë", scene.Save.LastUsedProfile.m_PlayerName);
+
+    Engine.Quit();
+    string save = Path.Combine(Application.persistentDataPath, "data.sav");
+    File.WriteAllBytes(save, File.ReadAllBytes(save)[..^40]);
+    scene = Play.Launch(Application.persistentDataPath);
+    Assert.True(scene.Save.m_SaveData.m_SoundsEnabled);
+    Assert.Contains("\"m_SoundsEnabled\":true", Play.ReadSave());
   }
 
   [Fact]

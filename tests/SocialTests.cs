@@ -6,7 +6,7 @@ using Xunit;
 public class SocialTests
 {
   [Fact]
-  public void TheFirstLaunchSignsInSavesTheNewProfileAndLogsTheMissingOnlineCopy()
+  public void TheFirstLaunchSignsInSavesTheNewProfileAndUploadsItAsAnEmptyOnlineCopyIs()
   {
     GameScene scene = Play.Launch();
     string log = Play.Log(() => Play.Frames(1));
@@ -14,6 +14,13 @@ public class SocialTests
     Assert.NotNull(profile.m_SessionClient);
     Assert.Contains(profile.m_CashedSession, Play.ReadSave());
     Assert.Contains("Failed to sync online user data", log);
+    Assert.True(profile.m_LastProfileUploadSucessful);
+
+    scene.Social.SaveOnline("", "UserData", ManSocial.SaveDataType.PlayerProfile);
+    profile.m_LastProfileUploadSucessful = false;
+    scene = Play.Relaunch();
+    Play.Frames(1);
+    Assert.True(scene.Save.LastUsedProfile.m_LastProfileUploadSucessful);
   }
 
   [Fact]
@@ -75,7 +82,7 @@ public class SocialTests
   }
 
   [Fact]
-  public void AnAchievementUnlocksOnceAndARefusedUnlockIsRetriedAfterTheSync()
+  public void AnAchievementUnlocksOnceAndARefusedOrEarlyUnlockIsSentAfterTheSync()
   {
     GameScene scene = Play.Launch();
     Play.Frames(1);
@@ -89,7 +96,9 @@ public class SocialTests
     Assert.Equal(new[] { "LongRide" }, scene.Save.LastUsedProfile.m_AchievementsFailedToUpdate);
 
     scene = Play.Relaunch();
-    Play.Frames(1);
+    achievements = scene.Social.m_AchievementTable.m_Achievements;
+    log = Play.Log(() => { achievements[0].UnlockAchievement(); Play.Frames(1); });
+    Assert.Contains("Achievement already unlocked: FirstRide", log);
     Assert.Empty(scene.Save.LastUsedProfile.m_AchievementsFailedToUpdate);
     GameUp.AchievementList list = null;
     scene.Social.FetchAchievements(fetched => list = fetched);
