@@ -6,7 +6,7 @@ using Xunit;
 public class SocialTests
 {
   [Fact]
-  public void TheFirstLaunchSignsInSavesTheNewProfileAndUploadsItAsAnEmptyOnlineCopyIs()
+  public void TheFirstLaunchUploadsTheNewProfileAndAnEmptyOnlineCopyIsReplaced()
   {
     GameScene scene = Play.Launch();
     string log = Play.Log(() => Play.Frames(1));
