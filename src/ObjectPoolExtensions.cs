@@ -12,23 +12,23 @@ public static class ObjectPoolExtensions
 
   public static T Spawn<T>(this T prefab, Vector3 position, Quaternion rotation) where T : Component
   {
-    return (T)ObjectPool.Spawn<T>(prefab, position, rotation);
+    return ObjectPool.Spawn<T>(prefab, position, rotation);
   }
 
   public static T Spawn<T>(this T prefab, Vector3 position) where T : Component
   {
     // Rotation defaults to identity.
-    return (T)ObjectPool.Spawn<T>(prefab, position, Quaternion.identity);
+    return ObjectPool.Spawn<T>(prefab, position, Quaternion.identity);
   }
 
   public static T Spawn<T>(this T prefab) where T : Component
   {
-    return (T)ObjectPool.Spawn<T>(prefab, Vector3.zero, Quaternion.identity);
+    return ObjectPool.Spawn<T>(prefab, Vector3.zero, Quaternion.identity);
   }
 
   public static void Recycle<T>(this T obj, bool worldPositionStays = true) where T : Component
   {
-    ObjectPool.Recycle<T>((T)obj,worldPositionStays);
+    ObjectPool.Recycle<T>(obj,worldPositionStays);
   }
 
   /// <summary>
