@@ -46,14 +46,10 @@ public class ManSocial : Singleton.Manager<ManSocial>
 		// to reach the server earlier.
 		AddPostUserLoadAction(TryUploadAchievements);
 		playerProfile.Init();
-		Client.Ping(delegate(int status, string reason)
+		Client.Ping((status, reason) =>
 		{
 			Singleton.Manager<ManUI>.inst.AddNotification("Failed to ping api " + status + " " + reason, 8f);
-			Debug.LogFormat("Could not connect to API got '{0}' with '{1}'.", new object[]
-			{
-				status,
-				reason
-			});
+			Debug.LogFormat("Could not connect to API got '{0}' with '{1}'.", status, reason);
 		});
 	}
 	/// <summary>
@@ -70,7 +66,7 @@ public class ManSocial : Singleton.Manager<ManSocial>
 				PlayerProfile pp = StringCipher.Decrypt(data, "YOUR_PROFILE_CIPHER_KEY").DeserializeJson<PlayerProfile>();
 				// The online copy wins if it was saved later or has more games played. Otherwise
 				// the local profile is kept and uploaded over it.
-				if ((pp.m_LastSaveDate.CompareTo(Singleton.Manager<ManSave>.inst.LastUsedProfile.m_LastSaveDate) > 0 || pp.m_GamesPlayed > Singleton.Manager<ManSave>.inst.LastUsedProfile.m_GamesPlayed))
+				if (pp.m_LastSaveDate.CompareTo(Singleton.Manager<ManSave>.inst.LastUsedProfile.m_LastSaveDate) > 0 || pp.m_GamesPlayed > Singleton.Manager<ManSave>.inst.LastUsedProfile.m_GamesPlayed)
 				{
 					Singleton.Manager<ManSave>.inst.m_SaveData.m_LastUsedProfile = pp;
 					// The downloaded profile carries its own cached session. It is pinged, and if
