@@ -105,7 +105,7 @@ public class ManTrackGenerator : Singleton.Manager<ManTrackGenerator>
 			{
 
 
-				var possiblePlatforms = AvailablePlatforms.Where(p => ! (((m_CurrentAreaType & p.SpawnAreas) == 0)))
+				var possiblePlatforms = AvailablePlatforms.Where(p => (m_CurrentAreaType & p.SpawnAreas) != 0)
 						.Where(x => m_MatchingAreasTable.CanSpawnNext(m_LastSpawnedPrefab, x))
 						.ToList();
 				if (offsetPlatform)
@@ -179,7 +179,7 @@ public class ManTrackGenerator : Singleton.Manager<ManTrackGenerator>
 			var changeArea = SeedRandom.Random(m_TilesSpawnedCount * 17) <= m_AreaChangeChance ;
 			if (changeArea)
 			{
-				var values = ((Area[])Enum.GetValues(typeof(Area)));
+				var values = (Area[])Enum.GetValues(typeof(Area));
 				// Excluding the current area means a change always lands on a different area. With
 				// two areas, it flips.
 				values = values.Where(x => x != m_CurrentAreaType).ToArray();
