@@ -86,10 +86,6 @@ public class ManSave : Manager<ManSave> {
 				}
 
 				m_SaveData = cont.DeserializeJson<SaveData>();
-
-                sr.Close();
-                gs.Close();
-                fs.Close();
 				return true;
             }
             catch {
