@@ -116,22 +116,20 @@ public class ManSocial : Singleton.Manager<ManSocial>
 					Singleton.Manager<ManUI>.inst.AddNotification("Welcome back " + Singleton.Manager<ManSave>.inst.LastUsedProfile.m_PlayerName, 5f);
 					Debug.Log("Data sync complete, local user kept");
 				}
-				PostLoadUserAction();
 			}
 			else
 			{
 				UploadPlayerData();
-				PostLoadUserAction();
 			}
 		}
 		else
 		{
 			// Also the answer for a new account, which has no profile online yet: the local one is
-			// uploaded and the queued actions run.
+			// uploaded.
 			Debug.LogWarning("Failed to sync online user data");
 			UploadPlayerData();
-			PostLoadUserAction();
 		}
+		PostLoadUserAction();
 	}
 	private void TryUploadAchievements()
 	{
